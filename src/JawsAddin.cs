@@ -42,6 +42,7 @@ namespace VisualStudioJawsAddin
 		{
 			_applicationObject = (DTE2) application;
 			_addInInstance = (AddIn) addInInst;
+			_addInInstance.Object = this;
 		}
 
 		/// <summary>Implements the OnDisconnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being unloaded.</summary>
@@ -66,12 +67,20 @@ namespace VisualStudioJawsAddin
 		{
 		}
 
+		/// <summary>Implements the OnBeginShutdown method of the IDTExtensibility2 interface. Receives notification that the host application is being unloaded.</summary>
+		/// <param term='custom'>Array of parameters that are host application specific.</param>
+		/// <seealso class='IDTExtensibility2' />
+		public void OnBeginShutdown(ref Array custom)
+		{
+		}
+
 		public void CloseNonactiveWindows()
 		{
 			foreach(Window window in _applicationObject.Windows)
 			{
 				Window currentWindow = window;
 				Window activeWindow = _applicationObject.ActiveWindow;
+				if ( currentWindow != activeWindow ) currentWindow.Close( vsSaveChanges.vsSaveChangesPrompt );
 			}
 			return;
 		}

@@ -19,6 +19,11 @@ namespace fsapi
 		bool RunFunction( [In, MarshalAs( UnmanagedType.BStr )] string FunctionName );
 	}
 
+	[ComImport, Guid( "123DEDB4-2CF6-429C-A2AB-CC809E5516CE" ), CoClass( typeof( JawsApiClass ) )]
+	public interface JawsApi : IJawsApi
+	{
+	}
+
 	[ComImport, ClassInterface( ClassInterfaceType.None ), Guid( "CCE5B1E5-B2ED-45D5-B09F-8EC54B75ABF4" ), TypeLibType( TypeLibTypeFlags.FCanCreate )]
 	public class JawsApiClass : JawsApi, IJawsApi
 	{

@@ -71,7 +71,7 @@ namespace VisualStudioJawsAddin
 			if ( scanner > 0 && buffer[ scanner ] == '>' && buffer[ scanner - 1 ] == '-' ) { scanner++; }
 			if ( buffer[ scanner ] == '.' ) { scanner++; }
 
-			while ( scanner < buffer.Length - 1 )
+			while ( scanner < buffer.Length )
 			{
 				var c = buffer[ scanner ];
 				if ( !char.IsLetterOrDigit( c ) && c != '_' ) { break; }
