@@ -240,6 +240,7 @@ namespace VisualStudioJawsAddin
 		{
 			if ( this._applicationObject == null ) return null; //generally when the IDE is closing itself
 			string symbol = SymbolFinder.GetSymbolAtCaret( this._applicationObject.ActiveDocument );
+			if ( symbol == null ) return null; //no symbol under the caret
 			Expression exp = _applicationObject.Debugger.GetExpression( symbol, true, 500 );
 
 			return String.Format( "{0} = {1}", symbol,exp.Value.ToString() );

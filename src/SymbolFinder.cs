@@ -45,7 +45,7 @@ namespace VisualStudioJawsAddin
 		private static int FindStartOfSymbol( string buffer,int caretLineOffset )
 		{
 			var scanner = caretLineOffset;
-			if ( char.IsWhiteSpace( buffer[ scanner ] ) ) { return -1; }
+			if ( scanner >= buffer.Length || char.IsWhiteSpace( buffer[ scanner ] ) ) { return -1; }
 
 			while ( scanner > 0 )
 			{

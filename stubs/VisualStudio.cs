@@ -195,7 +195,7 @@ namespace VisualStudio
 		public Expression GetExpression( string expressionText, bool useAutoExpandRules, int timeout )
 		{
 			string value;
-			if ( expressionText == null || !Locals.TryGetValue( expressionText, out value ) )
+			if ( !Locals.TryGetValue( expressionText, out value ) )
 				value = string.Format( "error CS0103: The name '{0}' does not exist in the current context", expressionText );
 			return new Expression { Value = value };
 		}

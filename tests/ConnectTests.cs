@@ -72,10 +72,11 @@ namespace VisualStudioJawsAddin.Tests
 		}
 
 		[Fact]
-		public void LineMethodsGiveZeroWithNoDocument()
+		public void CodeMethodsAnswerNothingWithNoDocument()
 		{
 			Assert.Equal( 0, _connect.CurrentLineNum() );
 			Assert.Equal( 0, _connect.NumLines() );
+			Assert.Null( _connect.GetVariableValue() );
 		}
 
 		[Theory]
@@ -93,12 +94,14 @@ namespace VisualStudioJawsAddin.Tests
 			Assert.Equal( symbol + " = 4", _connect.GetVariableValue() );
 		}
 
-		[Fact]
-		public void GetVariableValueOnWhitespaceAsksForNoSymbol()
+		[Theory]
+		[InlineData( 6 )]
+		[InlineData( 15 )]
+		public void GetVariableValueOnWhitespaceOrPastTheLinesEndAnswersNothing( int caret )
 		{
 			Open( "total = count;" );
-			_ide.MoveCaret( 1, 6, false );
-			Assert.StartsWith( " = error CS0103: The name ''", _connect.GetVariableValue() );
+			_ide.MoveCaret( 1, caret, false );
+			Assert.Null( _connect.GetVariableValue() );
 		}
 
 		[Fact]
