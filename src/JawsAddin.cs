@@ -78,9 +78,8 @@ namespace VisualStudioJawsAddin
 		{
 			foreach(Window window in _applicationObject.Windows)
 			{
-				Window currentWindow = window;
 				Window activeWindow = _applicationObject.ActiveWindow;
-				if ( currentWindow != activeWindow ) currentWindow.Close( vsSaveChanges.vsSaveChangesPrompt );
+				if ( window != activeWindow ) window.Close( vsSaveChanges.vsSaveChangesPrompt );
 			}
 			return;
 		}
