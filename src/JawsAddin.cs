@@ -174,12 +174,12 @@ namespace VisualStudioJawsAddin
 
 			ComponentCollection comps = host.Container.Components;
 
-			object comp = comps[ iSelectedComponent - 1 ];
+			IComponent comp = comps[ iSelectedComponent - 1 ];
 
 			ISelectionService myService = (ISelectionService)host.GetService( typeof( ISelectionService ) );
 
 			IComponent[] selectedControls = new IComponent[ 1 ];
-			selectedControls[ 0 ] = (IComponent)comp;
+			selectedControls[ 0 ] = comp;
 
 			myService.SetSelectedComponents( selectedControls, SelectionTypes.Replace );
 			return true;
